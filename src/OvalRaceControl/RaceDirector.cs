@@ -7,7 +7,6 @@ using FullMotion.LiveForSpeed.InSim;
 using FullMotion.LiveForSpeed.InSim.Enums;
 using FullMotion.LiveForSpeed.InSim.EventHandlers;
 using FullMotion.LiveForSpeed.InSim.Events;
-using FullMotion.LiveForSpeed.OutGauge;
 
 
 namespace OvalRaceControl
@@ -110,7 +109,7 @@ namespace OvalRaceControl
         {
             try
             {
-                INI.IniFile ini = new INI.IniFile(@".\config.ini");
+                INI.IniFile ini = new INI.IniFile("config.ini");
                 ip = ini.IniReadValue("server", "ip");
                 port = Convert.ToInt32(ini.IniReadValue("server", "port"));
                 adminPass = ini.IniReadValue("server", "admin pass");
