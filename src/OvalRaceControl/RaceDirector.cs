@@ -484,6 +484,8 @@ namespace OvalRaceControl
         private void handler_RaceTrackPlayerSplitTime(InSimHandler sender, RaceTrackPlayerSplitTime e)
         {
             lfsracer racer = (lfsracer)racerDatabase[getConnectionid(e.PlayerId)];
+            if (racer == null)
+                return;
             switch (e.Split)
             {
                 case 1: racer.Sector = lfsracer.SectorNum.Two;
@@ -501,6 +503,8 @@ namespace OvalRaceControl
         private void handler_RaceTrackPlayerFlag(InSimHandler sender, RaceTrackPlayerFlag e)
         {
             lfsracer racer = (lfsracer)racerDatabase[getConnectionid(e.PlayerId)];
+            if (racer == null)
+                return;
             switch (e.Flag)
             {
                 case RaceFlag.BlueFlag:
@@ -538,6 +542,8 @@ namespace OvalRaceControl
         private void handler_RaceTrackPlayerLap(InSimHandler sender, RaceTrackPlayerLap e)
         {
             lfsracer racer = (lfsracer)racerDatabase[getConnectionid(e.PlayerId)];
+            if (racer == null)
+                return;
             racer.Sector = lfsracer.SectorNum.One;
         }
 

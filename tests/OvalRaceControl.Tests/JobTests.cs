@@ -140,6 +140,9 @@ namespace OvalRaceControl.Tests
             using Race race = new Race().Start();
             race.Host.Click(1, 71);
             race.Host.Join(2, 7);
+            race.Host.Split(9, 1);
+            race.Host.Lap(9);
+            race.Host.Flag(9, true, 2);
             race.Host.Split(7, 2);
             race.Host.Flag(7, true, 2);
             race.Expect("MTC ucid=1 Bob^3 is causing a yellow flag in sector 3");
