@@ -3,7 +3,7 @@ using Xunit;
 
 namespace OvalRaceControl.Tests
 {
-    // The rules that the jobs rest on: what must change nothing
+    // The rules that the features rest on: what must change nothing
     public class BranchTests
     {
         [Fact]

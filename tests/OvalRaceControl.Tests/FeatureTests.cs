@@ -2,8 +2,8 @@ using Xunit;
 
 namespace OvalRaceControl.Tests
 {
-    // One test a job, each through the program started as a user starts it
-    public class JobTests
+    // One test a feature, each through the program started as a user starts it
+    public class FeatureTests
     {
         [Fact]
         public void StartConnectsAsksForConnectionsAndPlayersAndShowsTheirStatus()
