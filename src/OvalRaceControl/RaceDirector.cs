@@ -90,11 +90,11 @@ namespace OvalRaceControl
         {
             try
             {
-                Program C = new Program();
-                C.Config();
-                C.Setup();
-                C.Start();
-                C.Threading();
+                Program program = new Program();
+                program.Config();
+                program.Setup();
+                program.Start();
+                program.Threading();
             }
             catch (Exception e)
             {
@@ -152,7 +152,7 @@ namespace OvalRaceControl
         {
             byte btn = 0;
             System.IO.StreamReader read;
-            System.IO.StreamReader writeline;
+            System.IO.StreamReader helpReader;
 
             try
             {
@@ -164,7 +164,7 @@ namespace OvalRaceControl
                 }
                 read.Close();
                 help = new LfsButton[helplines];
-                writeline = System.IO.File.OpenText(helpfile);
+                helpReader = System.IO.File.OpenText(helpfile);
                 for (int i = 0; i < helplines; i++) //Reads Help File and puts it in the array
                 { //Similar to the race comment buttons this writes each line to the racers screen
                     help[i] = new LfsButton(btn);
@@ -176,7 +176,7 @@ namespace OvalRaceControl
                     help[i].Color = ButtonColor.LightGray;
                     help[i].TextColor = ButtonTextColor.White;
                     string helpline = "";
-                    if ((helpline = writeline.ReadLine()) != null)
+                    if ((helpline = helpReader.ReadLine()) != null)
                     {
                         if (helpline.StartsWith("[H]"))
                         {
@@ -187,7 +187,7 @@ namespace OvalRaceControl
                     }
                     btn += 1;
                 }
-                writeline.Close();
+                helpReader.Close();
             }
             catch (Exception ex)
             {
