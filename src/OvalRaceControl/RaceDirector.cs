@@ -138,11 +138,11 @@ namespace OvalRaceControl
                 penaltyMessage = ini.IniReadValue("language translations", "penalty text");
 
             }
-            catch (Exception config)
+            catch (Exception ex)
             {
                 System.Console.WriteLine("Config.ini file missing, or option not formatted correctly.");
-                System.Console.WriteLine(config.Message);
-                System.Console.WriteLine(config.StackTrace);
+                System.Console.WriteLine(ex.Message);
+                System.Console.WriteLine(ex.StackTrace);
                 System.Console.ReadLine();
                 System.Environment.Exit(0);
             }
@@ -938,9 +938,9 @@ namespace OvalRaceControl
                 }
                 return 0;
             }
-            catch (Exception Oops)
+            catch (Exception ex)
             {
-                Console.WriteLine(Oops.Message);
+                Console.WriteLine(ex.Message);
                 return 0;
             }
             
@@ -979,10 +979,10 @@ namespace OvalRaceControl
                 handler.RequestConnectionInfo();
                 handler.RequestPlayerInfo(); //grabbing info about connections
             }
-            catch (Exception Start)
+            catch (Exception ex)
             {
-                System.Console.WriteLine(Start.Message);
-                System.Console.WriteLine(Start.Data);
+                System.Console.WriteLine(ex.Message);
+                System.Console.WriteLine(ex.Data);
                 System.Console.ReadLine();
                 System.Environment.Exit(0);
             }
