@@ -129,7 +129,7 @@ namespace OvalRaceControl {
 			get { return ElapsedTime; }
 			set { ElapsedTime = value; }
 		}
-		public int postion {
+		public int position {
 			get { return Position; }
 			set { Position = value; }
 		}
